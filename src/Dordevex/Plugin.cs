@@ -15,7 +15,6 @@ using Rhino.DocObjects;
 using Rhino.Geometry;
 using Rhino.Geometry.Intersect;
 using Rhino.PlugIns;
-using Rhino.UI;
 
 namespace Dordevex
 {
