@@ -73,8 +73,6 @@ namespace Dordevex
             if (!string.IsNullOrEmpty(oldVersion))
             {
                 var comparison = string.Compare(Version, oldVersion, StringComparison.OrdinalIgnoreCase);
-                // The settings version is rewritten only when a different version was stored
-                // before. On a first run with nothing stored, no version is written here.
                 if (0 != comparison)
                 {
                     // When Version and oldVersion are different, delete the
@@ -98,9 +96,10 @@ namespace Dordevex
                         }
                         catch { }
                     }
-                    Settings.SetString(plugInVersionKey, Version);
                 }
             }
+            // The version is stored on every load, so the next load can tell a new version.
+            Settings.SetString(plugInVersionKey, Version);
             System.Diagnostics.Debug.WriteLine("DORDEVEX "+Version+" LOADED");
             System.Diagnostics.Debug.WriteLine("INSTANCE ID " + Id);
             return base.OnLoad(ref errorMessage);
@@ -155,8 +154,7 @@ namespace Dordevex
             var plugInId = Instance.Id; // System.Guid, unique plug-in id
             var settings = PersistentSettings.FromPlugInId(plugInId);
             string output = "";
-            // This returns null when no library location has been saved. Callers then pass null
-            // into Path.Combine.
+            // This returns null when no library location has been saved.
             settings.TryGetString("library_location", out output);
             return output;
             

@@ -46,7 +46,7 @@ namespace Dordevex
 			String libLocation = DordevexPlugin.GetLibraryLocation();
 
 			//if we dont have a DordeVex support_id and library.
-			if (landfxsupportid == "" || libLocation == "")
+			if (string.IsNullOrEmpty(landfxsupportid) || string.IsNullOrEmpty(libLocation))
 			{
 				RhinoApp.WriteLine("Error: Please enter a valid support id and library location");
 				RhinoApp.RunScript ("DordevexSettings", true);
@@ -183,10 +183,11 @@ namespace Dordevex
 			string libLocation = DordevexPlugin.GetLibraryLocation();
 			
 			//if we dont have a DordeVex support_id and library.
-			if (landfxsupportid == "" || libLocation == "")
+			if (string.IsNullOrEmpty(landfxsupportid) || string.IsNullOrEmpty(libLocation))
 			{
 				RhinoApp.WriteLine("NorvoRo: Please enter a valid support id and library location.");
 				RhinoApp.RunScript ("DordevexSettings", true);
+				return Result.Failure;
 			}
 			
 			//if we dont have a DordeVex Project number quickly set 1
@@ -795,7 +796,7 @@ namespace Dordevex
 					myComponents.TryGetValue((data360), out myFolder);
 
 					//if we found our REX file has previously been converted
-					if (myFolder != "")
+					if (!string.IsNullOrEmpty(myFolder))
 					{
 						//load our image
 						object[] imgpath = new object[2] { data360, myFolder };
@@ -857,7 +858,7 @@ namespace Dordevex
 			string libLocation = DordevexPlugin.GetLibraryLocation();
 
 			//we need to ensure user has a valid api key
-			if (landfxsupportid == "" || libLocation == "")
+			if (string.IsNullOrEmpty(landfxsupportid) || string.IsNullOrEmpty(libLocation))
 			{
 				RhinoApp.WriteLine("Error: Please enter a valid support id and library location");
 				RhinoApp.RunScript("DordevexSettings", true);

@@ -27,6 +27,7 @@ namespace Mono.WebKit
         private readonly Navigator navigation;
         private IntPtr handle;
         private bool loading;
+        private string address;
         private Document document;
 
         public WebBrowser()
@@ -53,7 +54,7 @@ namespace Mono.WebKit
         {
             int query = url.IndexOf('?');
             string path = query < 0 ? url : url.Substring(0, query);
-            string address = new Uri(Path.GetFullPath(path)).AbsoluteUri + (query < 0 ? "" : url.Substring(query));
+            address = new Uri(Path.GetFullPath(path)).AbsoluteUri + (query < 0 ? "" : url.Substring(query));
             document = null;
             LoadStarted?.Invoke(this, new LoadStartedEventArgs(address, null));
             IConfiguration config = Configuration.Default.WithJs().With<INavigationHandler>(context => new Links(this));
@@ -65,6 +66,16 @@ namespace Mono.WebKit
             LoadFinished?.Invoke(this, new LoadFinishedEventArgs(address));
             loading = false;
             Control.BeginInvoke(new Action(FollowLinks));
+        }
+
+        /// <summary>
+        /// Mono's WebBrowser refreshes whenever its form is disabled or enabled, as around another
+        /// dialog, and drops its Document; IE keeps the page, so the page stays loaded as it is.
+        /// </summary>
+        internal void Reload()
+        {
+            if (document != null)
+                LoadFinished?.Invoke(this, new LoadFinishedEventArgs(address));
         }
 
         /// <summary>A page's navigation to a url: it reaches the control's Navigating handlers later on the UI thread, after any load.</summary>
@@ -109,8 +120,15 @@ namespace Mono.WebKit
 
             public Task<AngleSharp.Dom.IDocument> NavigateAsync(DocumentRequest request, CancellationToken token)
             {
-                owner.Follow(request.Target.Href);
-                return Task.FromResult(owner.document == null ? null : owner.document.Page);
+                var page = (AngleSharp.Dom.IDocument)request.Source;
+                if (request.Target.Scheme == "skp")
+                {
+                    owner.Follow(request.Target.Href);
+                    // IE stays on the page. Its location goes back too, or AngleSharp would not
+                    // follow the same link a second time.
+                    page.Location.Href = owner.address;
+                }
+                return Task.FromResult(page);
             }
         }
 
@@ -170,8 +188,8 @@ namespace Mono.WebKit
         public bool Back() { return false; }
         public bool Forward() { return false; }
         public void Home() { }
-        public void Reload() { }
-        public void Reload(ReloadOption option) { }
+        public void Reload() { owner.Reload(); }
+        public void Reload(ReloadOption option) { owner.Reload(); }
         public void Stop() { }
         public void Go(int index) { }
         public void Go(int index, bool relative) { }

@@ -42,6 +42,7 @@ namespace TeltaVel.Tests
             var queue = new Queue<Action<Form>>(steps);
             var errors = new List<Exception>();
             var started = DateTime.Now;
+            var next = started;
             var timer = new System.Windows.Forms.Timer { Interval = 50 };
             ThreadExceptionEventHandler onError = (s, e) => errors.Add(e.Exception);
             timer.Tick += (s, e) =>
@@ -50,9 +51,15 @@ namespace TeltaVel.Tests
                 if (top == null)
                     return;
                 if (queue.Count == 0 || errors.Count > 0 || DateTime.Now - started > TimeSpan.FromSeconds(20))
-                    top.Close();
-                else if (Browser(top) == null ? top.GetType().Name.Contains("MessageBox") : Browser(top).Document != null)
                 {
+                    // Under Mono, a dialog disposed while modal (as the select window is) leaves the
+                    // dialog below it disabled, and a disabled form ignores Close.
+                    if (top.Enabled) top.Close(); else top.Dispose();
+                }
+                // A step's links reach the command after the step, so the next step waits a little.
+                else if (DateTime.Now > next && (Browser(top) == null ? top.GetType().Name.Contains("MessageBox") : Browser(top).Document != null))
+                {
+                    next = DateTime.Now.AddMilliseconds(250);
                     try { queue.Dequeue()(top); }
                     catch (Exception ex) { errors.Add(ex); }
                 }
@@ -104,6 +111,23 @@ namespace TeltaVel.Tests
         public static void Type(Form dialog, string id, string text)
         {
             Call(dialog, "(function (text) { document.getElementById(\"" + id + "\").value = text; })", text);
+        }
+
+        /// <summary>Follows a link, as a button whose onclick sets location.href does.</summary>
+        public static void Go(Form dialog, string url)
+        {
+            Call(dialog, "(function (url) { location.href = url; })", url);
+        }
+
+        /// <summary>A library with Trees/Oak/oak.3dm and oak.png, Trees/Oak/elm.3dm without a preview, and an empty Shrubs folder.</summary>
+        public static string Library()
+        {
+            string library = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName());
+            Directory.CreateDirectory(Path.Combine(library, "Trees", "Oak"));
+            Directory.CreateDirectory(Path.Combine(library, "Shrubs"));
+            foreach (string file in new[] { "oak.3dm", "oak.png", "elm.3dm" })
+                File.WriteAllText(Path.Combine(library, "Trees", "Oak", file), "");
+            return library;
         }
 
         public static void Press(Form messageBox, string button)
