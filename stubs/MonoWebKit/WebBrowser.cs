@@ -57,7 +57,8 @@ namespace Mono.WebKit
             address = new Uri(Path.GetFullPath(path)).AbsoluteUri + (query < 0 ? "" : url.Substring(query));
             document = null;
             LoadStarted?.Invoke(this, new LoadStartedEventArgs(address, null));
-            IConfiguration config = Configuration.Default.WithJs().With<INavigationHandler>(context => new Links(this));
+            IConfiguration config = Configuration.Default.WithRequesters().WithDefaultLoader(new LoaderOptions { IsResourceLoadingEnabled = true })
+                .WithJs().With<INavigationHandler>(context => new Links(this));
             string html = File.ReadAllText(path);
             // AngleSharp works asynchronously; run it off the UI thread so that nothing waits on the UI thread itself.
             AngleSharp.Dom.IDocument page = Task.Run(() => BrowsingContext.New(config).OpenAsync(r => r.Content(html).Address(address))).Result;
