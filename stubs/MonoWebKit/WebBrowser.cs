@@ -5,7 +5,6 @@ using System;
 using System.Collections.Concurrent;
 using System.IO;
 using System.Reflection;
-using System.Runtime.ExceptionServices;
 using System.Threading;
 using System.Threading.Tasks;
 using AngleSharp;
@@ -47,7 +46,7 @@ namespace Mono.WebKit
         internal void Go(string url)
         {
             loading = true;
-            Control.BeginInvoke(new Action(() => LoadPage(url)));
+            Post(() => LoadPage(url));
         }
 
         private void LoadPage(string url)
@@ -66,7 +65,7 @@ namespace Mono.WebKit
             LoadCommited?.Invoke(this, new LoadCommitedEventArgs(address));
             LoadFinished?.Invoke(this, new LoadFinishedEventArgs(address));
             loading = false;
-            Control.BeginInvoke(new Action(FollowLinks));
+            Post(FollowLinks);
         }
 
         /// <summary>
@@ -84,7 +83,7 @@ namespace Mono.WebKit
         {
             links.Enqueue(url);
             if (!loading)
-                Control.BeginInvoke(new Action(FollowLinks));
+                Post(FollowLinks);
         }
 
         private void FollowLinks()
@@ -94,15 +93,27 @@ namespace Mono.WebKit
             {
                 // Mono's WebBrowser drops its Document when the engine raises LoadStarted, so the
                 // control's own OnNavigating is raised instead: the handlers then use the page.
+                onNavigating.Invoke(Control, new object[] { new WinForms.WebBrowserNavigatingEventArgs(new Uri(url), null) });
+            }
+        }
+
+        /// <summary>
+        /// Runs the action later on the UI thread. Mono keeps what it throws for an EndInvoke that
+        /// nobody calls, so it is reported as WinForms reports an exception in an event handler.
+        /// </summary>
+        private void Post(Action action)
+        {
+            Control.BeginInvoke(new Action(() =>
+            {
                 try
                 {
-                    onNavigating.Invoke(Control, new object[] { new WinForms.WebBrowserNavigatingEventArgs(new Uri(url), null) });
+                    action();
                 }
-                catch (TargetInvocationException e)
+                catch (System.Exception e)
                 {
-                    ExceptionDispatchInfo.Capture(e.InnerException).Throw();
+                    WinForms.Application.OnThreadException(e is TargetInvocationException ? e.InnerException : e);
                 }
-            }
+            }));
         }
 
         private class Links : INavigationHandler

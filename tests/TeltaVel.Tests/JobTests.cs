@@ -59,7 +59,7 @@ namespace TeltaVel.Tests
             Assert.Equal(DordevexPlugin.Instance.Version, version);
             Assert.Equal("S-1", shownId);
             Assert.Equal("/tmp/library", location);
-            Assert.Equal("S-2", DordevexPlugin.GetSupportID());
+            Assert.Equal("S-2", DordevexPlugin.Instance.Settings.GetString("support_id", null));
         }
 
         [Fact]
@@ -72,6 +72,7 @@ namespace TeltaVel.Tests
                 bool result;
                 string printed = Run(command, out result, f => dialog = f.Text);
                 Assert.Contains("valid support id and library location", printed);
+                Assert.DoesNotContain("project", printed);
                 Assert.Equal("NorvoRo Settings", dialog);
                 Assert.False(result);
             }
