@@ -39,16 +39,12 @@ namespace Rhino.Geometry
         public double Length { get { return Math.Sqrt(X * X + Y * Y + Z * Z); } }
     }
 
+    /// <summary>Only passed to GetBoundingBox, which ignores it: every box is aligned with the world.</summary>
     public struct Plane
     {
         public Plane(Point3d origin, Vector3d normal)
         {
-            Origin = origin;
-            Normal = normal;
         }
-
-        public Point3d Origin { get; }
-        public Vector3d Normal { get; }
     }
 
     public struct Ray3d

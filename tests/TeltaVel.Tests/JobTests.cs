@@ -19,11 +19,17 @@ namespace TeltaVel.Tests
             LoadPlugIn();
         }
 
-        /// <summary>Inserts a box at x,y and makes it an imported plant, as goImport does.</summary>
-        private static RhinoObject Plant(double x, double y, string handle)
+        /// <summary>Inserts a model at x,y, as goImport does; it becomes the selected object.</summary>
+        private static RhinoObject Insert(double x, double y)
         {
             RhinoApp.RunScript("_-Insert \"" + typeof(JobTests).Assembly.Location + "\" _Enter " + new Point3d(x, y, 0) + " 1.0 0", false);
-            RhinoObject plant = RhinoDoc.ActiveDoc.Objects.MostRecentObject();
+            return RhinoDoc.ActiveDoc.Objects.MostRecentObject();
+        }
+
+        /// <summary>Inserts a model at x,y and makes it an imported plant, as goImport does.</summary>
+        private static RhinoObject Plant(double x, double y, string handle)
+        {
+            RhinoObject plant = Insert(x, y);
             plant.Geometry.SetUserString("dordevex.symbolGroup", "plant");
             plant.Geometry.SetUserString("dordevex.code1", "QR");
             plant.Geometry.SetUserString("dordevex.code2", "Quercus robur");
@@ -177,7 +183,7 @@ namespace TeltaVel.Tests
             bool result;
             Assert.Contains("NorvoRo: Please select a NorvoRo object.", Run("DordevexPlantInfo", out result));
             Assert.False(result);
-            RhinoApp.RunScript("_-Insert \"" + typeof(JobTests).Assembly.Location + "\" _Enter 0,0,0 1.0 0", false);
+            Insert(0, 0);
             Assert.Contains("That is not a NorvoRo imported object", Run("DordevexPlantInfo"));
         }
 
