@@ -297,6 +297,7 @@ namespace Dordevex
                                         var imagePath = System.IO.Path.ChangeExtension(just3dm, "png");
 
                                         rhinoPreview.Save(imagePath, System.Drawing.Imaging.ImageFormat.Png);
+                                        rhinoPreview.Dispose();
                                     }
 
                                 }
@@ -386,10 +387,9 @@ namespace Dordevex
             prompt.Width = 740;
             string path = System.IO.Path.Combine(pluginFolder, "select.htm?");
 
-            // The values are appended without URL encoding. A library path with spaces, '&' or '#'
-            // reaches the page as it is written.
+            // The library path is URL encoded, so spaces, '&' or '#' in it reach the page as written.
             path = path + "support_id=" + user_id + "&projdata_id=" + projdata_id;
-            path = path + "&planttype=" + symbolGroup + "&library=" + componentsLocation;
+            path = path + "&planttype=" + symbolGroup + "&library=" + System.Net.WebUtility.UrlEncode(componentsLocation);
 
             // Creates a browser window containing the add and cancel button page view.
             WebBrowser webBrowser = new WebBrowser();

@@ -79,6 +79,7 @@ namespace Dordevex
 
 			//show the window
 			currentWindow.ShowDialog();
+			currentWindow.Dispose();
 			
 			return Result.Success;
 		}
@@ -156,6 +157,8 @@ namespace Dordevex
         private static List<RhinoObject> lfxObjects = new List<RhinoObject>();
         private static bool deleteBeforeImport = false;
         private static Dictionary<string, string> myComponents;
+        //one generator for every model: generators made in quick succession share a time seed
+        private static readonly Random random = new Random();
 		private static Form currentWindow;
 		private static WebBrowser currentBrowser;
 
@@ -211,7 +214,7 @@ namespace Dordevex
 			uri += "&support_id=" + landfxsupportid;
 			uri += "&project_number=" + projectnumber;
 			uri += "&units=" + units;
-            uri += "&lfxloc=" + libLocation;
+            uri += "&lfxloc=" + System.Net.WebUtility.UrlEncode(libLocation);
             uri += "&pluginloc=" + AddinFolder;
             
 			//create our popup
@@ -220,6 +223,7 @@ namespace Dordevex
 			
 			//show the window
 			currentWindow.ShowDialog();
+			currentWindow.Dispose();
 			
 			
 
@@ -229,7 +233,8 @@ namespace Dordevex
 		
 		private void Browser_Navigated(object sender, WebBrowserNavigatedEventArgs e)
 		{
-			//verify if there are any existing NorvoRo objects in the scene
+			//verify if there are any existing NorvoRo objects in the scene, forgetting those found before
+			lfxObjects.Clear();
 			var docObjects = RhinoDoc.ActiveDoc.Objects;
 			foreach (RhinoObject ro in docObjects)
 			{
@@ -574,7 +579,7 @@ namespace Dordevex
 				if (modFullPath != "")
 				{
 					//rotate to random angle to add some variance
-					Random rnd = new Random();
+					Random rnd = random;
 					var angle = rnd.Next(0, 360);
 					
 					//Insert object.
@@ -601,7 +606,7 @@ namespace Dordevex
 						double size_to_appy = Double.Parse(symbol_size);
 						
 						//choose a random number
-						rnd = new Random();
+						rnd = random;
 						var sizeOffset = rnd.Next(0, 41);
 						
 						//adjust it to the postive and negative offsets
@@ -740,6 +745,7 @@ namespace Dordevex
 						
 						//show the window
 						currentWindow.ShowDialog();
+						currentWindow.Dispose();
 						
 					}
 					//we aren't an LFx object, spit an error
@@ -881,6 +887,7 @@ namespace Dordevex
 
 			//show the window
 			currentWindow.ShowDialog();
+			currentWindow.Dispose();
 			
 			return Result.Success;
 		}
@@ -947,7 +954,7 @@ namespace Dordevex
 
 			uri += "&support_id=" + installApiKey;
 			uri += "&version=" + version;
-			uri += "&lfxloc=" + libLocation;
+			uri += "&lfxloc=" + System.Net.WebUtility.UrlEncode(libLocation);
 			
 			Form currentWindow = new Form();
 			WebBrowser currentBrowser = new WebBrowser();
@@ -957,6 +964,7 @@ namespace Dordevex
 
 			//show the window
 			currentWindow.ShowDialog();
+			currentWindow.Dispose();
 			
 			return Result.Success;
 		}
