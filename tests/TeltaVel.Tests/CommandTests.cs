@@ -11,10 +11,10 @@ using static TeltaVel.Tests.Host;
 
 namespace TeltaVel.Tests
 {
-    /// <summary>One test a job of ../shared/JOBS.md, through the commands and their pages.</summary>
-    public class JobTests
+    /// <summary>The commands, run through their pages.</summary>
+    public class CommandTests
     {
-        public JobTests()
+        public CommandTests()
         {
             LoadPlugIn();
         }
@@ -22,7 +22,7 @@ namespace TeltaVel.Tests
         /// <summary>Inserts a model at x,y, as goImport does; it becomes the selected object.</summary>
         private static RhinoObject Insert(double x, double y)
         {
-            RhinoApp.RunScript("_-Insert \"" + typeof(JobTests).Assembly.Location + "\" _Enter " + new Point3d(x, y, 0) + " 1.0 0", false);
+            RhinoApp.RunScript("_-Insert \"" + typeof(CommandTests).Assembly.Location + "\" _Enter " + new Point3d(x, y, 0) + " 1.0 0", false);
             return RhinoDoc.ActiveDoc.Objects.MostRecentObject();
         }
 
