@@ -49,7 +49,7 @@ namespace Dordevex
             else
                 fxDEBUG = true;
         }
-        /// <summary>Gets the only instance of the TeltaVelPlugIn plug-in.</summary>
+        /// <summary>Gets the only instance of the DordevexPlugin plug-in.</summary>
         public static DordevexPlugin Instance { get; private set; }
 
 
@@ -113,12 +113,12 @@ namespace Dordevex
             // This removes as many trailing characters as "TeltaVel.rhp" has, whatever the real
             // file name is. It then goes up one level and into the "Dordevex" folder, where the
             // icon and select.htm are looked for.
-            string path3 = path.Substring(0, path.Length - "TeltaVel.rhp".Length); // remove rhp
+            string folder = path.Substring(0, path.Length - "TeltaVel.rhp".Length); // remove rhp
 
-            path3 = Path.Combine(path3, "../");
-            path3 = Path.Combine(path3, "Dordevex");
-            System.Diagnostics.Debug.WriteLine("pluginPath: " + path3);
-            return path3;
+            folder = Path.Combine(folder, "../");
+            folder = Path.Combine(folder, "Dordevex");
+            System.Diagnostics.Debug.WriteLine("pluginPath: " + folder);
+            return folder;
         }
 
 
@@ -260,7 +260,7 @@ namespace Dordevex
                             {
                                 //Added the crop off to remove the .3dm at the end
                                 var tocrop = ".3dm".Length;
-                                var newSubtring = file.Name.Substring(0, file.Name.Length - tocrop);
+                                var componentName = file.Name.Substring(0, file.Name.Length - tocrop);
                                 var sourcePath = Path.Combine(new string[] { file.DirectoryName });
 
                                 try
@@ -269,7 +269,7 @@ namespace Dordevex
                                     // found keeps the name, and later files with the same name are
                                     // only logged. The same name in two families, such as Trees
                                     // and Shrubs, also counts as a duplicate.
-                                    dict.Add(newSubtring, sourcePath);
+                                    dict.Add(componentName, sourcePath);
 
                                 }
                                 catch (Exception)
@@ -281,10 +281,10 @@ namespace Dordevex
                                 // beside the model. For example, "oak.3dm" gets "oak.png". An
                                 // existing image is never regenerated, even if the model has
                                 // changed.
-                                if (!hasPreviewImage(newSubtring, sourcePath))
+                                if (!hasPreviewImage(componentName, sourcePath))
                                 {
-                                    System.Diagnostics.Debug.WriteLine("Creating image for " + newSubtring);
-                                    var just3dmPath = Path.Combine(sourcePath, newSubtring);
+                                    System.Diagnostics.Debug.WriteLine("Creating image for " + componentName);
+                                    var just3dmPath = Path.Combine(sourcePath, componentName);
                                     var just3dm = just3dmPath + ".3dm";
                                     System.Drawing.Bitmap rhinoPreview = Rhino.RhinoDoc.ExtractPreviewImage(just3dm);
 
@@ -482,8 +482,8 @@ namespace Dordevex
 
                     foreach (var folder in options)
                     {
-                        object[] a = { folder };
-                        wb1.Document.InvokeScript("addSelectOption", a);
+                        object[] option = { folder };
+                        wb1.Document.InvokeScript("addSelectOption", option);
                     }
                     // When no subfolder holds a .3dm file, the page gets a message instead of
                     // images.
@@ -505,8 +505,8 @@ namespace Dordevex
                         else
                             typeOfComp = "Site Amenities";
                         string content = typeOfComp + " contains no supported models. Please add one of the supported formats to the folder.";
-                        object[] c2 = { "content2", content };
-                        wb1.Document.InvokeScript("setElementInnerText", c2);
+                        object[] args = { "content2", content };
+                        wb1.Document.InvokeScript("setElementInnerText", args);
                     }
 
                 }
@@ -527,8 +527,8 @@ namespace Dordevex
                 var files3dm = files[i];
                 var file = files3dm[0];
                 var image = files3dm[1];
-                object[] a6 = { file, image, i };
-                page.Document.InvokeScript("insertIntoTable", a6);
+                object[] row = { file, image, i };
+                page.Document.InvokeScript("insertIntoTable", row);
             }
 
         }

@@ -276,79 +276,79 @@ namespace Dordevex
 				{
 					int r = 1;
 					string elementName = "comp" + r + "_type";
-					object[] que = new object[1] { elementName };
-					object ddd = browser.Document.InvokeScript("fetchElement", que);
+					object[] elementArgs = new object[1] { elementName };
+					object compType = browser.Document.InvokeScript("fetchElement", elementArgs);
 					
-					while (ddd != null)
+					while (compType != null)
 					{
 						//grab the loc variable
 						elementName = "comp" + r + "_loc";
-						que[0] = elementName;
-						object ddd2 = browser.Document.InvokeScript("fetchElement", que);
+						elementArgs[0] = elementName;
+						object compLoc = browser.Document.InvokeScript("fetchElement", elementArgs);
 						
 						//grab the name variable
 						elementName = "comp" + r + "_name";
-						que[0] = elementName;
-						object ddd3 = browser.Document.InvokeScript("fetchElement", que);
+						elementArgs[0] = elementName;
+						object compName = browser.Document.InvokeScript("fetchElement", elementArgs);
 						
 						//grab the folder variable
 						elementName = "comp" + r + "_folder";
-						que[0] = elementName;
-						object ddd4 = browser.Document.InvokeScript("fetchElement", que);
+						elementArgs[0] = elementName;
+						object compFolder = browser.Document.InvokeScript("fetchElement", elementArgs);
 						
 						string elementID = "comp" + r + "_imgid";
 
 						//if we are doing the site, we know it will be missing.
-						if (!"SITE".Equals(ddd2))
+						if (!"SITE".Equals(compLoc))
 						{
-							Debug.WriteLine(ddd3);
+							Debug.WriteLine(compName);
 							
 							//try to get our folder location
 							string myFolder = "";
 							
-							//make sure ddd3 isnt equal null
-							if (ddd3 != null)
+							//make sure compName isnt equal null
+							if (compName != null)
 							{
 
-								myComponents.TryGetValue((ddd3.ToString()), out myFolder);
+								myComponents.TryGetValue((compName.ToString()), out myFolder);
 
 								//make sure myFolder isnt null
 								if(myFolder != null)
 								{
 									//load our image
-									string test = ddd3 + ".png";
-									string urlText = Path.Combine(myFolder, test);
+									string imageFile = compName + ".png";
+									string urlText = Path.Combine(myFolder, imageFile);
 									
-									Debug.WriteLine("img "+test);
+									Debug.WriteLine("img "+imageFile);
 
-									object[] que5 = new object[2] { elementID, urlText };
-									browser.Document.InvokeScript("setImageSrc", que5);
+									object[] imageArgs = new object[2] { elementID, urlText };
+									browser.Document.InvokeScript("setImageSrc", imageArgs);
 									
 								}
 								//if my folder is null
 								else
 								{
 									//set the error image
-									String ErrMissingComp = DordevexPlugin.GetPluginFolder();
-									string missingImage = Path.Combine(ErrMissingComp, "replaceComp.gif");
+									String pluginFolder = DordevexPlugin.GetPluginFolder();
+									string missingImage = Path.Combine(pluginFolder, "replaceComp.gif");
 									
-									object[] que5 = new object[2] { elementID, missingImage };
-									browser.Document.InvokeScript("setImageSrc", que5);
+									object[] imageArgs = new object[2] { elementID, missingImage };
+									browser.Document.InvokeScript("setImageSrc", imageArgs);
 									
 								}
 
 							}
-							//ddd3 is NULL
+							//compName is NULL
 							else
 							{
-								Debug.WriteLine("replace me with missing img" + ddd3);
+								Debug.WriteLine("replace me with missing img" + compName);
 							}
 						}
 						
 						r++;
 						elementName = "comp" + r + "_type";
-						que[0] = elementName;
-						ddd = browser.Document.InvokeScript("fetchElement", que);
+						elementArgs[0] = elementName;
+						compType = browser.Document.InvokeScript("fetchElement", elementArgs);
 					}
 					
 					
@@ -359,13 +359,13 @@ namespace Dordevex
 					
 					string[] result = uString.Substring("selectcomponent@".Length).Split('~');
 					
-					string compName = result[0];
-					string compFolder = result[1];
-					string compFile = result[2];
+					string projdata_id = result[0];
+					string symbolGroup = result[1];
+					string compFolder = result[2];
 					
 					DordevexPlugin.newComponent = "";
 					
-					var data = DordevexPlugin.createSelectComponentWindow(compName, compFolder, compFile, true);
+					var data = DordevexPlugin.createSelectComponentWindow(projdata_id, symbolGroup, compFolder, true);
 					
 				}
 				else if (uString.Contains("sendcomp"))
@@ -466,8 +466,8 @@ namespace Dordevex
 			Vector3d zaxis = new Vector3d(0, 0, 1);
 			Plane modelPlane = new Plane(origin, zaxis);
 			
-			double maxZ = RhinoDoc.ActiveDoc.Objects.BoundingBox.Min.Z;
-			maxZ -= 1;
+			double rayStartZ = RhinoDoc.ActiveDoc.Objects.BoundingBox.Min.Z;
+			rayStartZ -= 1;
 
 			//hold a list bounding objects
 			var boundingObjs = new List<GeometryBase>();
@@ -554,7 +554,7 @@ namespace Dordevex
 
 
 				//attempt to project to Z if we find any bounding objects
-				Point3d newLocParm = new Point3d(data_x, data_y, maxZ);
+				Point3d newLocParm = new Point3d(data_x, data_y, rayStartZ);
 				Vector3d zaxis2 = new Vector3d(0, 0, 1);
 				Ray3d testRay = new Ray3d(newLocParm, zaxis2);
 				var rayIntersects = Intersection.RayShoot(testRay, boundingObjs, 1);
@@ -603,7 +603,7 @@ namespace Dordevex
 
 						
 						//create a new random number to perform the sizing offset
-						double size_to_appy = Double.Parse(symbol_size);
+						double size_to_apply = Double.Parse(symbol_size);
 						
 						//choose a random number
 						rnd = random;
@@ -616,16 +616,16 @@ namespace Dordevex
 						double sizeOffsetPercent = (double)sizeOffset / 200;
 
 						//calculate the size increase
-						double size_mofifier = sizeOffsetPercent * size_to_appy;
+						double size_modifier = sizeOffsetPercent * size_to_apply;
 
 						//this is our new size;
-						size_to_appy += size_mofifier;
+						size_to_apply += size_modifier;
 
 						//get the largest size of the object so we can scale to the size of the 360
 						double old_size_dim = newRhObject.Geometry.GetBoundingBox(modelPlane).Diagonal.Length / Math.Sqrt(2);
 
 						//get the new Size Factor by dividing it by the old
-						double new_size_factor = size_to_appy / old_size_dim;
+						double new_size_factor = size_to_apply / old_size_dim;
 
 						
 
@@ -700,9 +700,9 @@ namespace Dordevex
 			//if we actually have objects selected
 			if (ros != null)
 			{
-				var enumE = ros.GetEnumerator();
-				enumE.MoveNext();
-				var ro = enumE.Current;
+				var enumerator = ros.GetEnumerator();
+				enumerator.MoveNext();
+				var ro = enumerator.Current;
 				
 				//if we have an current object
 				if (ro != null)
@@ -785,23 +785,23 @@ namespace Dordevex
 			{
 				e.Cancel = true;
 
-				string uString2 = uString.Replace("skp:", "");
+				string command = uString.Replace("skp:", "");
 
-				if (uString2.Contains("requerydone"))
+				if (command.Contains("requerydone"))
 				{
 					string libLocation = DordevexPlugin.GetLibraryLocation();
 					Dictionary<string, string> myComponents = DordevexPlugin.getLibraryComponents(libLocation);
 
 					
-					object[] que2 = new object[1] { "data_symbol360" };
+					object[] symbolArgs = new object[1] { "data_symbol360" };
 					
 					//get the component id from the textbox
-					string data360 = (string)browser.Document.InvokeScript("fetchElement", que2);
+					string data360 = (string)browser.Document.InvokeScript("fetchElement", symbolArgs);
 					
 					string myFolder = "";
 					myComponents.TryGetValue((data360), out myFolder);
 
-					//if we found our REX file has previously been converted
+					//if we found our model has previously been converted
 					if (!string.IsNullOrEmpty(myFolder))
 					{
 						//load our image
@@ -812,20 +812,20 @@ namespace Dordevex
 					}
 				}
 				//if we recieved a redirect command, skp:changecomp@<comp_id><code><6digit>TREE<size>
-				else if (uString2.Contains("changecomp@"))
+				else if (command.Contains("changecomp@"))
 				{
 					//get the necessary values to pass to the local prompt to display the current component
 					string libLocation = DordevexPlugin.GetLibraryLocation();
 					Dictionary<string, string> myComponents = DordevexPlugin.getLibraryComponents(libLocation);
 
-					object[] que3 = new object[1] { "data_symbol360" };
+					object[] symbolArgs = new object[1] { "data_symbol360" };
 					
 					//get the component id from the textbox
-					string data360 = (string)browser.Document.InvokeScript("fetchElement", que3);
+					string data360 = (string)browser.Document.InvokeScript("fetchElement", symbolArgs);
 
 					//fetch the symbol_group by element id
-					object[] que4 = new object[1] { "data_symbol_group" };
-					string symbolGroup = (string)browser.Document.InvokeScript("fetchElement", que4);
+					object[] groupArgs = new object[1] { "data_symbol_group" };
+					string symbolGroup = (string)browser.Document.InvokeScript("fetchElement", groupArgs);
 
 					string myFolder = "";
 					myComponents.TryGetValue((data360), out myFolder);
@@ -911,8 +911,8 @@ namespace Dordevex
 					
 					DordevexPlugin.SetProjectNumber(projectnumber);
 					
-					object[] args5 = new object[1] { projectnumber };
-					browser.Document.InvokeScript("setProjectNumber", args5);
+					object[] args = new object[1] { projectnumber };
+					browser.Document.InvokeScript("setProjectNumber", args);
 					
 					RhinoApp.WriteLine("NorvoRo: Current Project - "+ projectnumber);
 					
@@ -994,19 +994,19 @@ namespace Dordevex
 				//if we recieved a redirect command, skp:browse:loc
 				else if (uString.Contains("browseloc@"))
 				{
-					var fileDialog = new FolderBrowserDialog();
+					var folderDialog = new FolderBrowserDialog();
 						
 						
-					DialogResult result = fileDialog.ShowDialog();
+					DialogResult result = folderDialog.ShowDialog();
 
 					if (result == DialogResult.OK)
 					{
-						var filename = fileDialog.SelectedPath;
+						var folder = folderDialog.SelectedPath;
 
 						//set the location of or library and update it on the settings window
-						DordevexPlugin.SetLibraryLocation(filename);
-						object[] args4 = new object[1] { filename };
-						browser.Document.InvokeScript("updateLibraryLocation", args4);
+						DordevexPlugin.SetLibraryLocation(folder);
+						object[] args = new object[1] { folder };
+						browser.Document.InvokeScript("updateLibraryLocation", args);
 
 					}
 				}
