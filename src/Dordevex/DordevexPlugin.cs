@@ -224,12 +224,10 @@ namespace Dordevex
          */
         public static Dictionary<string, string> getLibraryComponents(string libPath)
         {
-            Dictionary<string, string> dict = new Dictionary<string, string>(); ;
+            Dictionary<string, string> dict = new Dictionary<string, string>();
             List<String> supportedTypes = new List<string>();
             supportedTypes.Add(".3dm");
 
-
-            DirectoryInfo info = new DirectoryInfo(libPath);
             string[] families = new string[] { "Shrubs", "Site Amenities", "Trees" };
 
             foreach (var fam in families)
@@ -261,7 +259,7 @@ namespace Dordevex
                                 //Added the crop off to remove the .3dm at the end
                                 var tocrop = ".3dm".Length;
                                 var componentName = file.Name.Substring(0, file.Name.Length - tocrop);
-                                var sourcePath = Path.Combine(new string[] { file.DirectoryName });
+                                var sourcePath = file.DirectoryName;
 
                                 try
                                 {
@@ -319,8 +317,6 @@ namespace Dordevex
         private static bool hasPreviewImage(string fileName, string path)
         {
 
-            List<String> imageTypes = new List<string>();
-            imageTypes.Add(".png");
             var fullPath = System.IO.Path.Combine(path, fileName) + ".png";
 
             if (File.Exists(fullPath))
@@ -546,7 +542,6 @@ namespace Dordevex
             {
                 if (file.Extension == ".3dm")
                 {
-                    var name = file.Name; // i.e cone.3dm
                     var full = file.FullName;
 
                     int cropEnd = full.Length - ".3dm".Length;

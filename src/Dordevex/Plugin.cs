@@ -365,7 +365,7 @@ namespace Dordevex
 					
 					DordevexPlugin.newComponent = "";
 					
-					var data = DordevexPlugin.createSelectComponentWindow(projdata_id, symbolGroup, compFolder, true);
+					DordevexPlugin.createSelectComponentWindow(projdata_id, symbolGroup, compFolder, true);
 					
 				}
 				else if (uString.Contains("sendcomp"))
@@ -475,8 +475,7 @@ namespace Dordevex
             RhinoDoc doc = RhinoDoc.ActiveDoc;
 			//need to change the view to top view.
 			var activeView = doc.Views.ActiveView.ActiveViewport.Name;
-			DisplayModeDescription activeDisplayMode = null;
-			activeDisplayMode = doc.Views.ActiveView.ActiveViewport.DisplayMode;
+			DisplayModeDescription activeDisplayMode = doc.Views.ActiveView.ActiveViewport.DisplayMode;
 			
 			var viewDict = doc.Views.ToDictionary(v => v.ActiveViewport.Name, v => v);
 			string viewToSet = "Top";
@@ -555,8 +554,7 @@ namespace Dordevex
 
 				//attempt to project to Z if we find any bounding objects
 				Point3d newLocParm = new Point3d(data_x, data_y, rayStartZ);
-				Vector3d zaxis2 = new Vector3d(0, 0, 1);
-				Ray3d testRay = new Ray3d(newLocParm, zaxis2);
+				Ray3d testRay = new Ray3d(newLocParm, zaxis);
 				var rayIntersects = Intersection.RayShoot(testRay, boundingObjs, 1);
 
 				//start off with zero
@@ -579,8 +577,7 @@ namespace Dordevex
 				if (modFullPath != "")
 				{
 					//rotate to random angle to add some variance
-					Random rnd = random;
-					var angle = rnd.Next(0, 360);
+					var angle = random.Next(0, 360);
 					
 					//Insert object.
 					string scriptcommand = string.Format("_-Insert \"{0}\" _Enter " + newLoc + " 1.0 " + angle, modFullPath);
@@ -606,8 +603,7 @@ namespace Dordevex
 						double size_to_apply = Double.Parse(symbol_size);
 						
 						//choose a random number
-						rnd = random;
-						var sizeOffset = rnd.Next(0, 41);
+						var sizeOffset = random.Next(0, 41);
 						
 						//adjust it to the postive and negative offsets
 						sizeOffset -= 20;
@@ -656,7 +652,7 @@ namespace Dordevex
 
 			if (!imported)
 			{
-				DialogResult dialogResult = MessageBox.Show("You must add a supported model before importing", "NorvoRo: Import Error", MessageBoxButtons.OK, MessageBoxIcon.Error);
+				MessageBox.Show("You must add a supported model before importing", "NorvoRo: Import Error", MessageBoxButtons.OK, MessageBoxIcon.Error);
 			}
 			else
 			{
